@@ -125,6 +125,7 @@ namespace FindFsMainForm
             _PathsList.WordWrap = false;
             _PathsList.Font = new Font("Consolas", 10f, FontStyle.Regular, GraphicsUnit.Point);
             _PathsList.ContextMenuStrip = _PathsListMenu;
+            _PathsList.ContextMenu = null;
             _PathsList.MouseDown += PathsListMouseDown;
             _PathsList.AllowDrop = true;
             _PathsList.DragEnter += (o, e) => e.Effect = DragDropEffects.All;
@@ -177,6 +178,7 @@ namespace FindFsMainForm
             _FindFilters.WordWrap = false;
             _FindFilters.Font = new Font("Consolas", 10f, FontStyle.Regular, GraphicsUnit.Point);
             _FindFilters.ContextMenuStrip = _FindFiltersMenu;
+            _FindFilters.ContextMenu = null;
             _FindFilters.MouseDown += FindFiltersMouseDown;
             _LeftContainer.Panel2.Controls.Add(_FindFilters);
             // search results control's menu
