@@ -209,7 +209,7 @@ namespace FindFsMainForm
             {
                 TreeNode i = _Results.SelectedNode;
                 if (i != null)
-                    _Results.Nodes.Remove(i);
+                    i.Remove();
                 ResultMenuManageAbility();
             };
             _ResultNodeMenu.Items.Add(DeleteResultItem);
