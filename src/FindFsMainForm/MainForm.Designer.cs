@@ -222,7 +222,7 @@ namespace FindFsMainForm
                 TreeNode v = _Results.SelectedNode;
                 if (v != null && v.Level == 2)
                 {
-                    string fn = v.Text.Substring(0, v.Text.LastIndexOf('\\'));
+                    string fn = v.Text.Substring(0, v.Text.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
                     try { Process.Start("explorer", "\"" + fn + "\""); }
                     catch (Exception ex)
                     { Message.Error(string.Format("command \"explorer {0}\" execution error: {1}", fn, ex.Message)); }
