@@ -314,7 +314,7 @@ namespace FindFsMainForm
                     FindNode.Nodes.Add(errData);
                 }
                 // The search node is added to the tree before filtering starts. Filter nodes are
-                // added to it later from this thread.
+                // added to it later, each through Invoke.
                 Invoke(new Action(() => { _Results.Nodes.Add(FindNode); _Results.TopNode = FindNode; }),
                         new object[0]);
                 // files-search list identify
@@ -386,7 +386,7 @@ namespace FindFsMainForm
                         FilterNode.Text = string.Format("Filter \"{0}\" error: {1}", s, ss);
                         FilterNode.ForeColor = Color.Red;
                     }
-                    FindNode.Nodes.Add(FilterNode);
+                    Invoke(new Action(() => FindNode.Nodes.Add(FilterNode)), new object[0]);
                     if (_FindAbort)
                         break;
                 }

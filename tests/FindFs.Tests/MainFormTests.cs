@@ -127,7 +127,11 @@ namespace FindFsMainForm.Tests
         public void FindAddsOneNodePerFilter()
         {
             string root = NewTree();
+            // Result nodes are added on the window's thread: a search fails where the handle is
+            // checked against the thread that uses it.
+            Control.CheckForIllegalCrossThreadCalls = true;
             using (var form = NewForm())
+            try
             {
                 TreeNode search = Search(form, root, "SUB.*TXT$", "nomatch", "([");
                 Assert.Single(form._Results.Nodes);
@@ -143,6 +147,10 @@ namespace FindFsMainForm.Tests
                 Assert.Equal(Color.Red, invalid.ForeColor);
                 Assert.Equal("Find", form._FindButton.Text);
                 Assert.True(form._SaveResults.Enabled);
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
             }
         }
 
