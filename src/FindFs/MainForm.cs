@@ -64,9 +64,9 @@ public class MainForm : Form {
 			string[] paths   = this._PathsList.Lines;
 			string[] filters = this._FindFilters.Lines;
 			
-			// The button stays disabled until the last Invoke in FindTask re-enables it, so a
-			// second search cannot start while one is running.
-			this._FindButton.Enabled = false;
+			// The caption stays "Abort" until the last Invoke in FindTask sets it back, so a
+			// second click aborts the running search instead of starting another one.
+			this._FindButton.Text    = "Abort";
 			this._FindAbort          = false;
 			
 			// FindTask runs on a thread-pool thread, and its tree and status-label updates go
@@ -307,6 +307,7 @@ public class MainForm : Form {
 		
 		Invoke(new Action(() => {
 			this._FindButton.Enabled   = true;
+			this._FindButton.Text      = "Find";
 			// The bar is set to full at the end of every run, aborted or not.
 			this._SearchProgress.Value = 100;
 			
