@@ -714,9 +714,9 @@ public class MainForm : Form {
 		this._TimerUpdateInfo.Interval = 1000;
 		this._TimerUpdateInfo.Enabled = false;
 		// System.Timers.Timer raises Elapsed on a thread-pool thread every 1000 ms while it is
-		// enabled.
+		// enabled, so UpdateInfo is run on the UI thread through Invoke.
 		this._TimerUpdateInfo.Elapsed += (sender, e) => {
-			this.UpdateInfo();
+			Invoke(new Action(this.UpdateInfo));
 		};
 		
 		this.Controls.Add(this._MainContainer);
