@@ -68,6 +68,8 @@ public class MainForm : Form {
 			// second click aborts the running search instead of starting another one.
 			this._FindButton.Text    = "Abort";
 			this._FindAbort          = false;
+			// The bar starts empty, because it only moves forward within a run.
+			this._SearchProgress.Value = 0;
 			
 			// FindTask runs on a thread-pool thread, and its tree and status-label updates go
 			// through Invoke.
