@@ -90,16 +90,19 @@ public class MainForm : Form {
 		// AppendText adds to an existing file rather than replacing it, so exporting to the same
 		// name again writes after the earlier content.
 		if(SaveResultsWindow.ShowDialog().Equals(DialogResult.OK)) { StreamWriter file = System.IO.File.AppendText(SaveResultsWindow.FileName);
-			foreach(TreeNode Node in this._Results.Nodes) {
-				// The export format is the group caption in brackets, then one child text per
-				// line, then a blank line to end the group.
-				file.WriteLine('['+Node.Text+']');
-				foreach(TreeNode NestedNode in Node.Nodes) file.WriteLine(NestedNode.Text);
-				file.WriteLine();
+			try {
+				foreach(TreeNode Node in this._Results.Nodes) {
+					// The export format is the group caption in brackets, then one child text per
+					// line, then a blank line to end the group.
+					file.WriteLine('['+Node.Text+']');
+					foreach(TreeNode NestedNode in Node.Nodes) file.WriteLine(NestedNode.Text);
+					file.WriteLine();
+				}
+			} finally {
+				// The file is closed even when a write fails.
+				file.Close();
+				file.Dispose();
 			}
-			
-			file.Close();
-			file.Dispose();
 		}
 	}
 	

@@ -85,17 +85,24 @@ namespace FindFsMainForm
                 // AppendText adds to an existing file, so exporting twice to the same file keeps
                 // both exports.
                 StreamWriter sw = File.AppendText(saveFileDialog.FileName);
-                foreach (TreeNode node in _Results.Nodes)
+                try
                 {
-                    // Each top-level search node becomes a bracketed header, followed by its
-                    // children's text and a blank line.
-                    sw.WriteLine(string.Format("[{0}]", node.Text));
-                    foreach (TreeNode subNode in node.Nodes)
-                        sw.WriteLine(subNode.Text);
-                    sw.WriteLine();
+                    foreach (TreeNode node in _Results.Nodes)
+                    {
+                        // Each top-level search node becomes a bracketed header, followed by its
+                        // children's text and a blank line.
+                        sw.WriteLine(string.Format("[{0}]", node.Text));
+                        foreach (TreeNode subNode in node.Nodes)
+                            sw.WriteLine(subNode.Text);
+                        sw.WriteLine();
+                    }
                 }
-                sw.Close();
-                sw.Dispose();
+                finally
+                {
+                    // The file is closed even when a write fails.
+                    sw.Close();
+                    sw.Dispose();
+                }
             }
         }
 
