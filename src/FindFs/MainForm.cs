@@ -563,9 +563,9 @@ public class MainForm : Form {
 		MenuResultOpenLocation.Click += (sender, e) => {
 			var node = this._Results.SelectedNode;
 			if(node != null && node.Level == 1) {
-				// The folder is the text up to the last backslash, so this relies on a child text
-				// being a full file path.
-				string path = node.Text.Substring(0, node.Text.LastIndexOf('\\'));
+				// The folder is the text up to the last directory separator, so this relies on a
+				// child text being a full file path.
+				string path = node.Text.Substring(0, node.Text.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
 				try {
 					System.Diagnostics.Process.Start("explorer", "\"" + path + "\"");
 				} catch(Exception Error) {
