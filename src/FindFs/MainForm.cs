@@ -746,9 +746,9 @@ public class MainForm : Form {
 	
 	public System.Windows.Forms.TextBox FindFilters { get { return _FindFilters; } set { _FindFilters = value; } }
 	
-	public bool Attribute1_FindAbort { get { return _FindAbort; } set { _FindAbort = value; } }
+	public bool FindAbort { get { return _FindAbort; } set { _FindAbort = value; } }
 	
-	public bool Attribute2_FindAbort { get { return _FindAbort; } set { _FindAbort = value; } }
+	public bool FindAbort2 { get { return _FindAbort; } set { _FindAbort = value; } }
 	
 	public System.Windows.Forms.ContextMenuStrip ResultNodeMenu { get { return _ResultNodeMenu; } set { _ResultNodeMenu = value; } }
 	
