@@ -207,9 +207,9 @@ namespace FindFsMainForm
             DeleteResultItem.Image = Resources.Image("delete.png");
             DeleteResultItem.Click += (o, e) =>
             {
-                TreeNode i = _Results.SelectedNode;
-                if (i != null)
-                    i.Remove();
+                TreeNode node = _Results.SelectedNode;
+                if (node != null)
+                    node.Remove();
                 ResultMenuManageAbility();
             };
             _ResultNodeMenu.Items.Add(DeleteResultItem);
@@ -219,13 +219,13 @@ namespace FindFsMainForm
             OpenLocationResultItem.Image = Resources.Image("folder.png");
             OpenLocationResultItem.Click += (o, e) =>
             {
-                TreeNode v = _Results.SelectedNode;
-                if (v != null && v.Level == 2)
+                TreeNode node = _Results.SelectedNode;
+                if (node != null && node.Level == 2)
                 {
-                    string fn = v.Text.Substring(0, v.Text.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
-                    try { Process.Start("explorer", "\"" + fn + "\""); }
+                    string folder = node.Text.Substring(0, node.Text.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+                    try { Process.Start("explorer", "\"" + folder + "\""); }
                     catch (Exception ex)
-                    { Message.Error(string.Format("command \"explorer {0}\" execution error: {1}", fn, ex.Message)); }
+                    { Message.Error(string.Format("command \"explorer {0}\" execution error: {1}", folder, ex.Message)); }
                 }
             };
             _ResultNodeMenu.Items.Add(OpenLocationResultItem);

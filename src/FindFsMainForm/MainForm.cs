@@ -176,31 +176,31 @@ namespace FindFsMainForm
             {
                 // Both arrays stay null if either call throws. The folder then adds no files and
                 // no subfolders, and its error is recorded.
-                string[] d = null, f = null;
+                string[] dirs = null, files = null;
                 try
                 {
-                    d = Directory.GetDirectories(path);
-                    f = Directory.GetFiles(path);
+                    dirs = Directory.GetDirectories(path);
+                    files = Directory.GetFiles(path);
                 }
                 catch (Exception ex)
                 {
                     ErrorList.Add(string.Format("\"{0}\" access error: {1}", path, ex.Message));
                 }
-                if (d != null)
+                if (dirs != null)
                 {
                     // Subfolders are walked first, so the files of a folder are added after those
                     // of all its descendants.
-                    foreach (string e in d)
-                        BuildLinearFilesList(e, FilesList, ErrorList);
+                    foreach (string dir in dirs)
+                        BuildLinearFilesList(dir, FilesList, ErrorList);
                 }
                 // add files to full list
-                if (f != null)
+                if (files != null)
                 {
-                    foreach (string e in f)
-                        FilesList.Add(e);
+                    foreach (string file in files)
+                        FilesList.Add(file);
                     // The timer thread reads this count while the walk runs on the search thread.
                     lock (_TotalFilesLocker)
-                        _TotalFilesCount += f.Length;
+                        _TotalFilesCount += files.Length;
                 }
             }
         }
@@ -228,8 +228,8 @@ namespace FindFsMainForm
                 // divided by the elapsed ticks. The remaining time is the units left divided by
                 // this rate. For example, 1000 units done in 10 seconds with 4000 left gives 40
                 // seconds remaining.
-                double xx = (double)Value / (double)elapsed.Ticks;
-                var rem = new TimeSpan(Convert.ToInt64((Total - Value) / xx));
+                double rate = (double)Value / (double)elapsed.Ticks;
+                var rem = new TimeSpan(Convert.ToInt64((Total - Value) / rate));
                 remaining += string.Format("{0}:{1:d2}:{2:d2}", rem.Hours, rem.Minutes, rem.Seconds);
             }
             else
@@ -341,7 +341,7 @@ namespace FindFsMainForm
                     // progress.
                     lock (_CompletedLocker)
                         _CompletedFiles = 0;
-                    string ss = "";
+                    string errorMessage = "";
                     List<string> ResultsList = null;  // search results paths
                     try
                     {
@@ -362,7 +362,7 @@ namespace FindFsMainForm
                                 break;
                         }
                     }
-                    catch (Exception e) { ss = e.Message; }
+                    catch (Exception e) { errorMessage = e.Message; }
                     // A filter counts as completed even when its pattern failed or was cut short
                     // by abort.
                     lock (_CompletedLocker)
@@ -373,7 +373,7 @@ namespace FindFsMainForm
                     FilterNode.ContextMenuStrip = _ResultNodeMenu;
                     // An empty message means the regex was built, so ResultsList is not null in
                     // this branch.
-                    if (ss == "")
+                    if (errorMessage == "")
                     {
                         FilterNode.Text = string.Format("Filter \"{0}\" {1} matches", s, ResultsList.Count);
                         if (ResultsList.Count > 0)
@@ -390,7 +390,7 @@ namespace FindFsMainForm
                     }
                     else
                     {
-                        FilterNode.Text = string.Format("Filter \"{0}\" error: {1}", s, ss);
+                        FilterNode.Text = string.Format("Filter \"{0}\" error: {1}", s, errorMessage);
                         FilterNode.ForeColor = Color.Red;
                     }
                     Invoke(new Action(() => FindNode.Nodes.Add(FilterNode)), new object[0]);
