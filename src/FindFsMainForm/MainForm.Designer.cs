@@ -153,7 +153,7 @@ namespace FindFsMainForm
             CopyFindFiltersListContent.Text = "Copy";
             CopyFindFiltersListContent.Image = Resources.Image("copy.png");
             CopyFindFiltersListContent.Click += (o, e) => _FindFilters.Copy();
-            _FindFiltersMenu.Items.Add(CopyFindFiltersListContent); ;
+            _FindFiltersMenu.Items.Add(CopyFindFiltersListContent);
             //---//
             var PasteFindFiltersListContent = new ToolStripMenuItem();
             PasteFindFiltersListContent.Text = "Paste";

@@ -228,7 +228,7 @@ namespace FindFsMainForm
                 // divided by the elapsed ticks. The remaining time is the units left divided by
                 // this rate. For example, 1000 units done in 10 seconds with 4000 left gives 40
                 // seconds remaining.
-                double rate = (double)Value / (double)elapsed.Ticks;
+                double rate = (double)Value / elapsed.Ticks;
                 var rem = new TimeSpan(Convert.ToInt64((Total - Value) / rate));
                 remaining += string.Format("{0}:{1:d2}:{2:d2}", rem.Hours, rem.Minutes, rem.Seconds);
             }
@@ -436,7 +436,7 @@ namespace FindFsMainForm
                 string[] SearchPaths = _PathsList.Lines, SearchFilters = _FindFilters.Lines;
                 // The line arrays are copied here on the UI thread, because FindTask runs on a
                 // pool thread and must not read the text boxes.
-                var T = Task.Factory.StartNew(() => FindTask(SearchPaths,SearchFilters));
+                Task.Factory.StartNew(() => FindTask(SearchPaths,SearchFilters));
             }
             else // abort search
                 _FindAbort = true;
